@@ -466,10 +466,12 @@ public class MainScript : MonoBehaviour {
 	}
 	public void SetText(string s)
 	{
+		debugtext.text=s;
 	}
 	
 	public void AddText(string s)
 	{
+		debugtext.text+="\n"+s;
 	}
 
 	void checkNrStarts()
