@@ -48,7 +48,7 @@ public class AppTests : IDisposable {
 
 	static string Panels(Scene scene)
 	{
-		return string.Join(" ",scene.objects.Values.Where(o => o.name.EndsWith("panel") && o.activeInHierarchy).Select(o => o.name));
+		return string.Join(" ",scene.ActivePanels().Select(o => o.name));
 	}
 
 	static string Text(Scene scene,string name)

@@ -96,11 +96,16 @@ public class Scene {
 		main.bClick(line);
 	}
 
+	public IEnumerable<GameObject> ActivePanels()
+	{
+		return objects.Values.Where(o => o.name.EndsWith("panel") && o.activeInHierarchy);
+	}
+
 	// each active panel with what stands on it, and the "+n" bubble while it shows
 	public string Show()
 	{
 		var s=new StringBuilder();
-		foreach (GameObject panel in objects.Values.Where(o => o.name.EndsWith("panel") && o.activeInHierarchy)) {
+		foreach (GameObject panel in ActivePanels()) {
 			s.AppendLine("["+panel.name+"]");
 			Describe(panel.transform,s);
 		}
