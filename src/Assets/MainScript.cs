@@ -283,7 +283,7 @@ public class MainScript : MonoBehaviour {
 	public void submit(int skipoffer)
 	{
 		
-		if ((skipoffer==0)) {
+		if (skipoffer==0) {
 			offerPurchase(); 
 			return;
 		}
@@ -308,42 +308,38 @@ public class MainScript : MonoBehaviour {
 
 	void showAll()
 	{
-		bool a=true;
-		
-		settingspanel.SetActive(a);		
-		ratepanel.SetActive(a);
-		okpanel.SetActive(a);
-		failpanel.SetActive(a);
-		purchasepanel.SetActive(a);
-		waitpanel.SetActive(a);
-		feedbackpanel.SetActive(a);
-		menupanel.SetActive(a);
-		whattosaypanel.SetActive(a);
-		linkspanel.SetActive(a);
-		notalonepanel.SetActive(a);
-		emergencypanel.SetActive(a);
-		leavingpanel.SetActive(a);
-		messagepanel.SetActive(a);
+		settingspanel.SetActive(true);		
+		ratepanel.SetActive(true);
+		okpanel.SetActive(true);
+		failpanel.SetActive(true);
+		purchasepanel.SetActive(true);
+		waitpanel.SetActive(true);
+		feedbackpanel.SetActive(true);
+		menupanel.SetActive(true);
+		whattosaypanel.SetActive(true);
+		linkspanel.SetActive(true);
+		notalonepanel.SetActive(true);
+		emergencypanel.SetActive(true);
+		leavingpanel.SetActive(true);
+		messagepanel.SetActive(true);
 	}
 
 	void hideAll()
 	{
-		bool a=false;
-		
-		settingspanel.SetActive(a);		
-		ratepanel.SetActive(a);
-		okpanel.SetActive(a);
-		failpanel.SetActive(a);
-		purchasepanel.SetActive(a);
-		waitpanel.SetActive(a);
-		feedbackpanel.SetActive(a);
-		menupanel.SetActive(a);
-		whattosaypanel.SetActive(a);
-		linkspanel.SetActive(a);
-		notalonepanel.SetActive(a);
-		emergencypanel.SetActive(a);
-		leavingpanel.SetActive(a);
-		messagepanel.SetActive(a);
+		settingspanel.SetActive(false);		
+		ratepanel.SetActive(false);
+		okpanel.SetActive(false);
+		failpanel.SetActive(false);
+		purchasepanel.SetActive(false);
+		waitpanel.SetActive(false);
+		feedbackpanel.SetActive(false);
+		menupanel.SetActive(false);
+		whattosaypanel.SetActive(false);
+		linkspanel.SetActive(false);
+		notalonepanel.SetActive(false);
+		emergencypanel.SetActive(false);
+		leavingpanel.SetActive(false);
+		messagepanel.SetActive(false);
 	}
 	
 	void offerPurchase()
