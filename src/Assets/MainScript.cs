@@ -268,10 +268,10 @@ public class MainScript : MonoBehaviour {
 		}
 		if (s=="leaving") {
 			Application.OpenURL(leavingURL);
-			leavingpanel.gameObject.SetActive(false);
+			leavingpanel.SetActive(false);
 		}		
 		if (s=="messageok") {
-			messagepanel.gameObject.SetActive(false);
+			messagepanel.SetActive(false);
 		}
 				
 		if (s=="suggestsaying") {
@@ -605,14 +605,14 @@ public class MainScript : MonoBehaviour {
 	
 	void LeaveApp(string url)
 	{
-		leavingpanel.gameObject.SetActive(true);
+		leavingpanel.SetActive(true);
 		leavingURL=url;
 	}
 	
 	void ShowMessage(string m)
 	{
 		messagetext.text=m;
-		messagepanel.gameObject.SetActive(true);
+		messagepanel.SetActive(true);
 	}
 	
 	void SubmitSaying()

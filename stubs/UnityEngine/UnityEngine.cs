@@ -38,8 +38,6 @@ namespace UnityEngine {
 			all.Add(this);
 		}
 
-		public GameObject gameObject { get { return this; } }
-
 		public bool activeInHierarchy { get { return activeSelf && (transform.parent==null || transform.parent.gameObject.activeInHierarchy); } }
 
 		public void SetActive(bool a)
