@@ -623,16 +623,16 @@ public class MainScript : MonoBehaviour {
 	
 	IEnumerator PostSayingSuggestion()
 	{ 
-		String feedbackURL = "http://ratings-portal.example/postsuggestion.php?ticket="+UnityEngine.Random.Range(0,99999);
+		String suggestionURL = "http://ratings-portal.example/postsuggestion.php?ticket="+UnityEngine.Random.Range(0,99999);
 		
 		WWWForm form = new WWWForm();
 
 		form.AddField( "message", suggestioninput.text );
 		
 		// Create a download object
-		WWW www = new WWW(feedbackURL, form );
+		WWW www = new WWW(suggestionURL, form );
 		
-		print("Sending suggestion to :"+feedbackURL);
+		print("Sending suggestion to :"+suggestionURL);
 		// Wait until the download is done
 		yield return www;
 		
