@@ -93,7 +93,7 @@ public class MainScript : MonoBehaviour {
 		thecountry=PlayerPrefs.GetString("thecountry");
 		diagnosisdropdown.value=PlayerPrefs.GetInt("thediagnosis");
 		nrposts=PlayerPrefs.GetInt("nrposts");
-		print(""+nrposts);
+		print(nrposts);
 				
 		if (thename!=String.Empty) namefield.text=thename;
 		
