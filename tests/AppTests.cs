@@ -1,4 +1,4 @@
-// The app's jobs, each through the Player's scene and MainScript.bClick, with the portal stand-in that with-portal starts.
+// What the app does, through the Player's scene and MainScript.bClick, with the portal stand-in that with-portal starts.
 using System;
 using System.IO;
 using System.Linq;
